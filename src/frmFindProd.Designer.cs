@@ -1,0 +1,99 @@
+namespace VPAR
+{
+	partial class frmFindProd
+	{
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && (components != null))
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
+		#region Windows Form Designer generated code
+
+		/// <summary> 
+		/// Required method for Designer support - do not modify 
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.components = new System.ComponentModel.Container();
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmFindProd));
+			Janus.Windows.GridEX.GridEXLayout dtgSP_bg_DesignTimeLayout = new Janus.Windows.GridEX.GridEXLayout();
+			this.pnlBttInV = new System.Windows.Forms.Panel();
+			this.btnChon = new VparControls.VparButton();
+			this.officeFormAdorner1 = new Janus.Windows.Ribbon.OfficeFormAdorner(this.components);
+			this.dtgSP_bg = new VparControls.VparGridEX();
+			this.pnlBttInV.SuspendLayout();
+			((System.ComponentModel.ISupportInitialize)(this.officeFormAdorner1)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.dtgSP_bg)).BeginInit();
+			this.SuspendLayout();
+			// 
+			// pnlBttInV
+			// 
+			this.pnlBttInV.Controls.Add(this.btnChon);
+			this.pnlBttInV.Dock = System.Windows.Forms.DockStyle.Bottom;
+			this.pnlBttInV.Location = new System.Drawing.Point(0, 448);
+			this.pnlBttInV.Name = "pnlBttInV";
+			this.pnlBttInV.Size = new System.Drawing.Size(742, 24);
+			this.pnlBttInV.TabIndex = 22;
+			// 
+			// btnChon
+			// 
+			this.btnChon.Dock = System.Windows.Forms.DockStyle.Right;
+			this.btnChon.Icon = ((System.Drawing.Icon)(resources.GetObject("btnChon.Icon")));
+			this.btnChon.Location = new System.Drawing.Point(664, 0);
+			this.btnChon.Name = "btnChon";
+			this.btnChon.Size = new System.Drawing.Size(78, 24);
+			this.btnChon.TabIndex = 2;
+			this.btnChon.Text = "Chọn";
+			this.btnChon.Click += new System.EventHandler(this.btnChon_Click);
+			// 
+			// officeFormAdorner1
+			// 
+			this.officeFormAdorner1.Form = this;
+			this.officeFormAdorner1.Office2007CustomColor = System.Drawing.Color.Empty;
+			// 
+			// dtgSP_bg
+			// 
+			dtgSP_bg_DesignTimeLayout.LayoutString = resources.GetString("dtgSP_bg_DesignTimeLayout.LayoutString");
+			this.dtgSP_bg.DesignTimeLayout = dtgSP_bg_DesignTimeLayout;
+			this.dtgSP_bg.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.dtgSP_bg.GroupByBoxVisible = false;
+			this.dtgSP_bg.Location = new System.Drawing.Point(0, 0);
+			this.dtgSP_bg.Name = "dtgSP_bg";
+			this.dtgSP_bg.RecordNavigator = true;
+			this.dtgSP_bg.Size = new System.Drawing.Size(742, 448);
+			this.dtgSP_bg.TabIndex = 23;
+			this.dtgSP_bg.TreeLineColor = System.Drawing.SystemColors.Highlight;
+			this.dtgSP_bg.UpdateMode = Janus.Windows.GridEX.UpdateMode.CellUpdate;
+			// 
+			// frmFindProd
+			// 
+			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.ClientSize = new System.Drawing.Size(742, 472);
+			this.ControlBox = false;
+			this.Controls.Add(this.dtgSP_bg);
+			this.Controls.Add(this.pnlBttInV);
+			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+			this.Name = "frmFindProd";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+			this.Text = "Tìm sản phẩm";
+			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.frmFindProd_KeyDown);
+			this.Load += new System.EventHandler(this.frmFindProd_Load);
+			this.pnlBttInV.ResumeLayout(false);
+			((System.ComponentModel.ISupportInitialize)(this.officeFormAdorner1)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.dtgSP_bg)).EndInit();
+			this.ResumeLayout(false);
+
+		}
+
+		#endregion
+	}
+}
