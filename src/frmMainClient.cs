@@ -27,6 +27,7 @@ namespace VPAR
         private VparControls.VparButton btnPrint;
         private VparControls.VparButton btnThongke;
         private VparControls.VparButton btnSaveInV;
+        private VparControls.VparButton btnNewInV;
         private VparControls.VparlblEditBox txtGhichu;
         private VparControls.VparlblEditBox txtKhachhang_db;
         private VparControls.VparlblEditBox txtMaDB;
@@ -195,6 +196,7 @@ namespace VPAR
             this.pnlBttInV = new System.Windows.Forms.Panel();
             this.btnPrint = new VparControls.VparButton();
             this.btnSaveInV = new VparControls.VparButton();
+            this.btnNewInV = new VparControls.VparButton();
             this.btnCheck = new VparControls.VparButton();
             this.btnThongke = new VparControls.VparButton();
             this.grpSP = new Janus.Windows.EditControls.UIGroupBox();
@@ -843,6 +845,7 @@ namespace VPAR
             // 
             this.pnlBttInV.Controls.Add(this.btnPrint);
             this.pnlBttInV.Controls.Add(this.btnSaveInV);
+            this.pnlBttInV.Controls.Add(this.btnNewInV);
             this.pnlBttInV.Controls.Add(this.btnCheck);
             this.pnlBttInV.Controls.Add(this.btnThongke);
             this.pnlBttInV.Dock = System.Windows.Forms.DockStyle.Bottom;
@@ -872,6 +875,17 @@ namespace VPAR
             this.btnSaveInV.TabIndex = 2;
             this.btnSaveInV.Text = "Cập nhật";
             this.btnSaveInV.Click += new System.EventHandler(this.btnSaveInV_Click);
+            // 
+            // btnNewInV
+            // 
+            this.btnNewInV.Dock = System.Windows.Forms.DockStyle.Left;
+            this.btnNewInV.Icon = ((System.Drawing.Icon)(resources.GetObject("btnNewInV.Icon")));
+            this.btnNewInV.Location = new System.Drawing.Point(205, 0);
+            this.btnNewInV.Name = "btnNewInV";
+            this.btnNewInV.Size = new System.Drawing.Size(191, 24);
+            this.btnNewInV.TabIndex = 1;
+            this.btnNewInV.Text = "Bán hàng mới";
+            this.btnNewInV.Click += new System.EventHandler(this.btnNewInV_Click);
             // 
             // btnCheck
             // 
@@ -1202,7 +1216,7 @@ namespace VPAR
 
         /// <summary>
         /// Gives every child control of the panel the same width. Integer division leaves a few
-        /// pixels unused; for example, 1066 / 4 = 266 leaves 2. An empty panel is skipped, which
+        /// pixels unused; for example, 1066 / 5 = 213 leaves 1. An empty panel is skipped, which
         /// avoids dividing by zero.
         /// </summary>
         public void VparFillButton(Panel ctrl)
@@ -1506,16 +1520,16 @@ namespace VPAR
                     // Line total is the gross plus the VAT percent minus the discount percent,
                     // each taken from the gross. Example: 3 × 100, VAT 10, discount 5 gives 315.
                     dt_SP.Rows[i]["THANHTIEN"] = ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(_dt.Rows[0]["DONGIA"]) + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(_dt.Rows[0]["DONGIA"]) * ftn.ObjectToDecimal(_dt.Rows[0]["THUEVAT"]) / 100 - ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(_dt.Rows[0]["DONGIA"]) * ftn.ObjectToDecimal(_dt.Rows[0]["CHIETKHAU"]) / 100;
-                    _iTongtien = _iTongtien + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(dt_SP.Rows[0]["DONGIA"]);
-                    Tongtien_ck = Tongtien_ck + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(dt_SP.Rows[0]["DONGIA"]) * ftn.ObjectToDecimal(dt_SP.Rows[0]["CHIETKHAU"]) / 100;
-                    Tongtien_Vat = Tongtien_Vat + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(dt_SP.Rows[0]["DONGIA"]) * ftn.ObjectToDecimal(dt_SP.Rows[0]["THUEVAT"]) / 100;
+                    _iTongtien = _iTongtien + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(dt_SP.Rows[i]["DONGIA"]);
+                    Tongtien_ck = Tongtien_ck + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(dt_SP.Rows[i]["DONGIA"]) * ftn.ObjectToDecimal(dt_SP.Rows[i]["CHIETKHAU"]) / 100;
+                    Tongtien_Vat = Tongtien_Vat + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(dt_SP.Rows[i]["DONGIA"]) * ftn.ObjectToDecimal(dt_SP.Rows[i]["THUEVAT"]) / 100;
                 }
                 txtThueVAT.Text = Tongtien_Vat.ToString();
                 txtTongtienCK_db.Text = Tongtien_ck.ToString();
-                // The shown payable amount is built from the summed gross and the summed discount.
-                decimal _Tongtien = _iTongtien + _iTongtien - Tongtien_ck;
+                // The payable amount is the summed gross plus VAT minus the summed discount.
+                decimal _Tongtien = _iTongtien + Tongtien_Vat - Tongtien_ck;
                 txtTongtien_db.VparText = _Tongtien.ToString();
-                txtThanhtienCVAT.Text = _Tongtien.ToString();
+                txtThanhtienCVAT.Text = _iTongtien.ToString();
                 dtgSP_bg.DataSource = dt_SP;
                 // The handler is attached after binding, so the stock, price and selection writes
                 // above do not trigger recalculation.
@@ -1588,7 +1602,7 @@ namespace VPAR
             decimal _Thanhtien;
             System.Data.DataTable dtSanPham;
 
-            if (e.Column != null && e.Column.ColumnName != null && (e.Column.ColumnName.ToUpper() == "DONGIA" || e.Column.ColumnName.ToUpper() == "SOLUONG" || e.Column.ColumnName.ToUpper() == "VAT" || e.Column.ColumnName.ToUpper() == "CHIETKHAU" || e.Column.ColumnName.ToUpper() == "CHON"))
+            if (e.Column != null && e.Column.ColumnName != null && (e.Column.ColumnName.ToUpper() == "DONGIA" || e.Column.ColumnName.ToUpper() == "SOLUONG" || e.Column.ColumnName.ToUpper() == "THUEVAT" || e.Column.ColumnName.ToUpper() == "CHIETKHAU" || e.Column.ColumnName.ToUpper() == "CHON"))
             {
                 // When checked, CHIETKHAU is a percent of the gross; when unchecked, it is an
                 // amount per unit. VAT is applied after the discount. Example: price 100, quantity
