@@ -41,6 +41,7 @@ namespace VPAR.Tests
             AppDomain.CurrentDomain.DomainUnload += stop;
             string line;
             while ((line = server.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
+            if (line == null) throw new InvalidOperationException("the SQL Server stand-in did not start");
             settings = Path.Combine(Path.GetTempPath(), "vpar-test-" + Port + ".BSC");
             File.WriteAllText(settings, File.ReadAllText(Path.Combine(Bin, "LOGINSQL.BSC")).Replace("51433", Port.ToString()));
             var ui = new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); }) { IsBackground = true };
