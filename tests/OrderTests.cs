@@ -49,6 +49,32 @@ namespace VPAR.Tests
             });
         }
 
+        /// <summary>A second check of the same order updates its header (texts with quotes stay whole),
+        /// and the next order takes the next number.</summary>
+        [Fact]
+        public void PendingSaveUpdatesItsHeaderAndTheNextOrderTakesTheNextNumber()
+        {
+            string name = Unique("Khách "), code = Unique("P");
+            int kh = Shop.Customer(name), table;
+            Shop.Product(code, 100, 0, 0, 0);
+            Ui(() =>
+            {
+                var f = Order(kh, name, code, out table);
+                string so = Shop.Box(f, "txtSoDH");
+                var note = Field<VparControls.VparlblEditBox>(f, "txtGhichu");
+                note.VparText = "Khách O'Brien";
+                Field<Button>(f, "btnCheck").PerformClick();
+                note.VparText = "Bàn 'VIP'";
+                Field<Button>(f, "btnCheck").PerformClick();
+                DataRow h = Header(f);
+                Assert.Equal("Bàn 'VIP'", h["GHICHU"]);
+                Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM TH_DUBAO_SANPHAM WHERE J_TH_DUBAO=@p0", h["A_TH_DUBAO"])));
+                Field<Button>(f, "btnNewInV").PerformClick();
+                Assert.Equal(so.Substring(0, 4) + (int.Parse(so.Substring(4)) + 1).ToString("D4"), Shop.Box(f, "txtSoDH"));
+                f.Close();
+            });
+        }
+
         [Theory]
         [InlineData(100, 90)]
         [InlineData(1000, 105)]
