@@ -132,10 +132,10 @@ namespace VPAR.Tests
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(form);
         }
 
-        /// <summary>Calls a private handler of a form, as its control's event would.</summary>
-        public static object Call(object form, string name, params object[] args)
+        /// <summary>A key pressed on a form, as its KeyDown event gets it.</summary>
+        public static void Press(Control form, Keys key)
         {
-            return form.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(form, args);
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { new KeyEventArgs(key) });
         }
     }
 }

@@ -91,7 +91,7 @@ namespace VPAR.Tests
             Ui(() =>
             {
                 var f = Shop.Open();
-                Shop.Search(f.vFindKhachhang, "TENKHACHHANG", name);
+                Shop.Search(f.vFindKhachhang, "TENKHACHHANG", name, Keys.F2);
                 Assert.Equal(name, Shop.Box(f, "txtTenKH_hskh"));
                 Assert.Equal(kh.ToString(), Shop.Box(f, "txtKhachhang_db"));
                 Assert.Equal(plan, Convert.ToInt32(Combo(f, "cboKehoach_db").SelectedValue));
@@ -121,7 +121,7 @@ namespace VPAR.Tests
                 {
                     var grid = Field<VparControls.VparGridEX>(x, "dtgSP_bg");
                     grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => Convert.ToInt32(((DataRowView)r.DataBoundItem)["A_HOSOKHACHHANG"]) == first).Cells["TENKHACHHANG"];
-                    Call(x, "frmFindCus_KeyDown", x, new KeyEventArgs(Keys.F2));
+                    Press(x, Keys.F2);
                 });
                 Shop.Search(f.vFindKhachhang, "TENKHACHHANG", common);
                 Assert.Equal(common + " A", Shop.Box(f, "txtTenKH_hskh"));
@@ -172,7 +172,7 @@ namespace VPAR.Tests
                     foreach (DataRow r in rows.Where(r => Convert.ToInt32(r["A_SANPHAM"]) != p2)) r["CHON"] = 1;
                     Field<VparControls.VparButton>(x, "btnChon").PerformClick();
                 });
-                Shop.Search(f.vFindSP, "MASANPHAM", common);
+                Shop.Search(f.vFindSP, "MASANPHAM", common, Keys.F3);
                 Assert.Equal(new[] { p1, p3 }, Shop.Lines(f).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["A_SANPHAM"])).OrderBy(x => x));
                 Assert.Equal(5, Convert.ToInt32(Shop.Line(f, p1)["SOLUONGTON"]));
                 Assert.Equal(30m, Convert.ToDecimal(Shop.Line(f, p3)["DONGIA"]));

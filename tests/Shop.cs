@@ -50,13 +50,14 @@ namespace VPAR.Tests
             return f;
         }
 
-        /// <summary>Types into a search panel's field and presses its button.</summary>
-        public static void Search(VparControls.VparFindPanel panel, string column, string text)
+        /// <summary>Types into a search panel's field and presses its button, or the form's key for it.</summary>
+        public static void Search(VparControls.VparFindPanel panel, string column, string text, Keys key = Keys.None)
         {
             foreach (string c in new[] { "MAKH", "TENKHACHHANG", "MASANPHAM", "TENSANPHAM" })
                 foreach (Control x in panel.Controls.Find(c, true)) ((VparControls.VparlblEditBox)x).VparText = "";
             ((VparControls.VparlblEditBox)panel.Controls.Find(column, true).First()).VparText = text;
-            panel.btnTimkiem_Click(panel, EventArgs.Empty);
+            if (key == Keys.None) panel.btnTimkiem_Click(panel, EventArgs.Empty);
+            else Press(panel.FindForm(), key);
             Application.DoEvents();
         }
 
