@@ -1579,7 +1579,14 @@ namespace VPAR
                             dt_SP.Rows[i]["CHIETKHAU"] = _dt.Rows[0]["CHIETKHAU"];
                             dt_SP.Rows[i]["THUEVAT"] = _dt.Rows[0]["THUEVAT"];
                             dt_SP.Rows[i]["THANHTIEN"] = ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(_dt.Rows[0]["DONGIA"]) + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(_dt.Rows[0]["DONGIA"]) * ftn.ObjectToDecimal(_dt.Rows[0]["THUEVAT"]) / 100 - ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(_dt.Rows[0]["DONGIA"]) * ftn.ObjectToDecimal(_dt.Rows[0]["CHIETKHAU"]) / 100;
+                            _iTongtien = _iTongtien + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(dt_SP.Rows[i]["DONGIA"]);
+                            Tongtien_ck = Tongtien_ck + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(dt_SP.Rows[i]["DONGIA"]) * ftn.ObjectToDecimal(dt_SP.Rows[i]["CHIETKHAU"]) / 100;
+                            Tongtien_Vat = Tongtien_Vat + ftn.ObjectToDecimal(dt_SP.Rows[i]["SOLUONG"]) * ftn.ObjectToDecimal(dt_SP.Rows[i]["DONGIA"]) * ftn.ObjectToDecimal(dt_SP.Rows[i]["THUEVAT"]) / 100;
                         }
+                        txtThueVAT.Text = Tongtien_Vat.ToString();
+                        txtTongtienCK_db.Text = Tongtien_ck.ToString();
+                        txtTongtien_db.VparText = (_iTongtien + Tongtien_Vat - Tongtien_ck).ToString();
+                        txtThanhtienCVAT.Text = _iTongtien.ToString();
                         dtgSP_bg.DataSource = dt_SP;
                         dt_SP.ColumnChanged += new System.Data.DataColumnChangeEventHandler(this.DT_SP_ColumnChanged);
                     }

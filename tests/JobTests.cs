@@ -162,7 +162,7 @@ namespace VPAR.Tests
         public void ProductPickerAddsTheTickedProducts()
         {
             string common = Unique("C");
-            int p1 = Shop.Product(common + "1", 10, 0, 0, 5), p2 = Shop.Product(common + "2", 20, 0, 0, 0), p3 = Shop.Product(common + "3", 30, 0, 0, 0);
+            int p1 = Shop.Product(common + "1", 100, 5, 10, 5), p2 = Shop.Product(common + "2", 20, 0, 0, 0), p3 = Shop.Product(common + "3", 300, 10, 0, 0);
             Ui(() =>
             {
                 var f = Shop.Open();
@@ -175,7 +175,9 @@ namespace VPAR.Tests
                 Shop.Search(f.vFindSP, "MASANPHAM", common, Keys.F3);
                 Assert.Equal(new[] { p1, p3 }, Shop.Lines(f).Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["A_SANPHAM"])).OrderBy(x => x));
                 Assert.Equal(5, Convert.ToInt32(Shop.Line(f, p1)["SOLUONGTON"]));
-                Assert.Equal(30m, Convert.ToDecimal(Shop.Line(f, p3)["DONGIA"]));
+                Assert.Equal(300m, Convert.ToDecimal(Shop.Line(f, p3)["DONGIA"]));
+                // Gross 400, VAT 10, discount 5 + 30, payable 400 + 10 - 35.
+                Assert.Equal(new[] { 400m, 10m, 35m, 375m }, new[] { "txtThanhtienCVAT", "txtThueVAT", "txtTongtienCK_db", "txtTongtien_db" }.Select(n => Shop.Money(Shop.Box(f, n))));
                 f.Close();
             });
         }
