@@ -1713,6 +1713,7 @@ namespace VPAR
             ftn.ClearControl(grpDH, true);
             ftn.ClearControl(pnlKH, true);
             dtgSP_bg.DataSource = null;
+            dt_SP = null;
             dtgKhuyenmai.DataSource = null;
             grpKhuyenmai.Visible = false;
             cboLoaiTien_db.FindValueMember(6);
@@ -1918,11 +1919,12 @@ namespace VPAR
                         {
                             if (ftn.ObjectToInt(cboHanhVi_db.SelectedValue) == 1)
                             {
-                                // Sums the customer's earlier bought orders in this currency and
-                                // adds this order's total. The result is written onto the order
-                                // row as TONGCONGTIEN.
+                                // Sums the customer's other bought orders in this currency (this
+                                // order's header is already saved as bought, so it is left out)
+                                // and adds this order's total. The result is written onto the
+                                // order row as TONGCONGTIEN.
                                 _dss1 = "SELECT     SUM(TONGTIEN_DH) AS TONGTIEN  FROM         dbo.TH_DUBAO";
-                                _dss1 = _dss1 + " WHERE ID_LOAITIEN=" + ftn.ObjectToInt(cboLoaiTien_db.SelectedValue) + " AND J_HOSOKHACHHANG=" + iKhachhang + " AND ID_HANHVI=1 ";
+                                _dss1 = _dss1 + " WHERE ID_LOAITIEN=" + ftn.ObjectToInt(cboLoaiTien_db.SelectedValue) + " AND J_HOSOKHACHHANG=" + iKhachhang + " AND ID_HANHVI=1 AND A_TH_DUBAO<>" + iDubao;
                                 dt = ftn.DT_DataTable(_dss1, k.strKetnoi);
                                 decimal TongtienKh = ftn.ObjectToDecimal(dt.Rows[0][0]) + ftn.ObjectToDecimal(txtTongtien_db.VparText);
                                 _dss1 = "UPDATE TH_DUBAO SET TONGCONGTIEN=" + TongtienKh + " WHERE A_TH_DUBAO=" + iDubao;
@@ -2255,9 +2257,11 @@ namespace VPAR
                 catch (Exception ex)
                 {
                     // Only the goods-issue transaction, or the payment one if it is still open, is
-                    // rolled back. The stages already committed stay. The exception is not shown
-                    // to the user.
-                    transaction.Rollback();
+                    // rolled back. The stages already committed stay. The error is shown to the
+                    // user.
+                    if (transaction.Connection != null) transaction.Rollback();
+                    cnn.Close();
+                    MessageBox.Show(ex.Message, "Vpar CRM", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }
@@ -2454,12 +2458,14 @@ namespace VPAR
                     }
                 }
                 transaction.Commit();
+                cnn.Close();
             }
             catch (Exception ex)
             {
-                // The exception is not shown to the user. The header committed above stays in
-                // place.
+                // The error is shown to the user. The header committed above stays in place.
                 transaction.Rollback();
+                cnn.Close();
+                MessageBox.Show(ex.Message, "Vpar CRM", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -2609,6 +2615,7 @@ namespace VPAR
                 ftn.ClearControl(grpDH, true);
                 ftn.ClearControl(pnlKH, true);
                 dtgSP_bg.DataSource = null;
+                dt_SP = null;
                 dtgKhuyenmai.DataSource = null;
                 grpKhuyenmai.Visible = false;
                 cboLoaiTien_db.FindValueMember(6);

@@ -126,6 +126,14 @@ namespace VPAR.Tests
             }
         }
 
+        /// <summary>Connections this process holds open to the database.</summary>
+        public static int Connections()
+        {
+            string port = ":" + Port.ToString("X4");
+            return new[] { "/proc/net/tcp", "/proc/net/tcp6" }.Where(File.Exists).SelectMany(File.ReadLines)
+                .Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).Count(c => c[2].EndsWith(port) && c[3] == "01");
+        }
+
         /// <summary>A private field of a form (its controls).</summary>
         public static T Field<T>(object form, string name)
         {

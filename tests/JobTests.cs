@@ -265,6 +265,7 @@ namespace VPAR.Tests
             string so = Unique("1.OPEN");
             Scalar("INSERT INTO TH_DUBAO(SODONHANG,ID_DTTC,ID_TIEMNANG,THAIDO,ID_THAIDO,ID_HANHVI,J_HOSOKHACHHANG,ID_LOAITIEN) VALUES(@p0,1,@p1,1,1,0,@p2,6)", so, taken, kh);
             Scalar("INSERT INTO TH_DUBAO_SANPHAM(J_TH_DUBAO,J_SANPHAM,SOLUONG,DONGIA,THUEVAT,CHIETKHAU,THANHTIEN) SELECT A_TH_DUBAO,@p1,2,50,10,0,110 FROM TH_DUBAO WHERE SODONHANG=@p0", so, p);
+            Shop.Plan(Unique("Mở"), 1, 0, 0);
             Ui(() =>
             {
                 var f = Shop.Open();
@@ -278,6 +279,8 @@ namespace VPAR.Tests
 
                 tree.SelectedNode = tree.Nodes[empty.ToString()];
                 Assert.Matches(@"^1\.DH\d{4}$", Shop.Box(f, "txtSoDH"));
+                Assert.Null(Shop.Lines(f));
+                Field<Button>(f, "btnCheck").PerformClick();
                 Assert.Null(Shop.Lines(f));
                 Assert.Equal(empty, Convert.ToInt32(Combo(f, "cboTiemnang_db").SelectedValue));
                 Assert.Equal(1, Convert.ToInt32(Combo(f, "cboThaiDo_db").SelectedValue));

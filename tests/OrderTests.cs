@@ -64,8 +64,10 @@ namespace VPAR.Tests
                 var note = Field<VparControls.VparlblEditBox>(f, "txtGhichu");
                 note.VparText = "Khách O'Brien";
                 Field<Button>(f, "btnCheck").PerformClick();
+                int open = Connections();
                 note.VparText = "Bàn 'VIP'";
                 Field<Button>(f, "btnCheck").PerformClick();
+                Assert.Equal(open, Connections());
                 DataRow h = Header(f);
                 Assert.Equal("Bàn 'VIP'", h["GHICHU"]);
                 Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM TH_DUBAO_SANPHAM WHERE J_TH_DUBAO=@p0", h["A_TH_DUBAO"])));
@@ -141,6 +143,33 @@ namespace VPAR.Tests
             });
         }
 
+        /// <summary>A line the database refuses is reported to the user, by the pending save and by the
+        /// payment.</summary>
+        [Theory]
+        [InlineData("btnCheck")]
+        [InlineData("btnSaveInV")]
+        public void ASaveTheDatabaseRefusesIsReported(string button)
+        {
+            string name = Unique("Khách "), code = Unique("P");
+            int kh = Shop.Customer(name), p = Shop.Product(code, 100, 0, 0, 0), table;
+            // The database takes one order line of this product only, and one already stands.
+            Scalar("INSERT INTO TH_DUBAO_SANPHAM(J_TH_DUBAO,J_SANPHAM,SOLUONG) VALUES(0,@p0,1)", p);
+            Scalar("CREATE UNIQUE INDEX IX_SANPHAM_" + p + " ON TH_DUBAO_SANPHAM(J_SANPHAM) WHERE J_SANPHAM=" + p);
+            Ui(() =>
+            {
+                var f = Order(kh, name, code, out table);
+                string error = null;
+                Func<Form, bool> box = x => x.GetType().Name == "MessageBoxForm";
+                Action<Form> report = x => { error = Field<string>(x, "msgbox_text"); x.DialogResult = DialogResult.OK; };
+                if (button == "btnSaveInV") Answer(box, x => { x.DialogResult = DialogResult.Yes; Answer(y => box(y) && y != x, report); });
+                else Answer(box, report);
+                Field<Button>(f, button).PerformClick();
+                Assert.NotNull(error);
+                Assert.Equal(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM TH_DUBAO_SANPHAM WHERE J_TH_DUBAO=@p0", Header(f)["A_TH_DUBAO"])));
+                f.Close();
+            });
+        }
+
         /// <summary>Paying stores the order as bought, its payment and debt record, the goods issue with
         /// stock movements and balances and a warranty reminder, then frees the table.</summary>
         [Theory]
@@ -161,6 +190,7 @@ namespace VPAR.Tests
 
                 DataRow h = Header(f);
                 Assert.Equal(1, Convert.ToInt32(h["ID_HANHVI"]));
+                Assert.Equal(105m, Convert.ToDecimal(h["TONGCONGTIEN"]));
                 object id = h["A_TH_DUBAO"];
                 Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM TH_DUBAO_SANPHAM WHERE J_TH_DUBAO=@p0", id)));
                 DataRow pay = Table("SELECT * FROM TH_THUTIEN WHERE J_TH_DUBAO=@p0", id).Rows.Cast<DataRow>().Single();
