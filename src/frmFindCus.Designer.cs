@@ -20,7 +20,7 @@ namespace VPAR
         /// Required method for Designer support - do not modify
         /// the contents of this method with the code editor.
         /// </summary>
-        // Phương thức InitializeComponent được tạo tự động bởi automatically generated.
+        // Phương thức InitializeComponent được tạo tự động bởi Windows Form Designer.
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();

@@ -75,7 +75,7 @@ namespace VPAR
         private System.Windows.Forms.Panel panel15;
         private System.Windows.Forms.Panel panel16;
         private System.Windows.Forms.Panel panel17;
-        private System.ComponentModel.IContainer components = null; //Requid by the windows forms designer
+        private System.ComponentModel.IContainer components = null; //Required by the windows forms designer
         private System.Windows.Forms.Panel panel18;
         private System.Windows.Forms.PictureBox pictureBox1;
         private System.Windows.Forms.GroupBox grpKhuyenmai;
@@ -135,9 +135,9 @@ namespace VPAR
 
         #region The windows forms designer
 
-        //Note : The following procedure is requid by the windows forms designer
-        //It can be modified using the windows forms db.by
-        //Don't modifity it using a code editor.
+        //Note : The following procedure is required by the windows forms designer
+        //It can be modified using the windows forms designer
+        //Don't modify it using a code editor.
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
