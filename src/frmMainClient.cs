@@ -1275,10 +1275,9 @@ namespace VPAR
             sSQLQuery = "Select * FROM DM_TIEMNANG";
             dt = ftn.DT_DataTable(sSQLQuery, k.strKetnoi);
 
-            TreeNode nodeAdd = new TreeNode();
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                nodeAdd = new TreeNode();
+                TreeNode nodeAdd = new TreeNode();
                 nodeAdd.Name = dt.Rows[i]["ID_TIEMNANG"].ToString();
                 nodeAdd.Text = ftn.ObjectToString(dt.Rows[i]["TENTIEMNANG"]);
                 // Icon 1 marks a table with no open order.
@@ -1346,11 +1345,10 @@ namespace VPAR
                                 _dt.Rows[j]["DONGIA"] = dt_SP_Plan.Rows[i]["DONGIA"];
                                 _dt.Rows[j]["CHIETKHAU"] = dt_SP_Plan.Rows[i]["CHIETKHAU"];
                                 _dt.Rows[j]["THUEVAT"] = dt_SP_Plan.Rows[i]["VAT"];
-                                decimal _iTongtien = 0;
                                 // Line total is price × quantity, plus VAT percent, minus discount
                                 // percent, each taken from the gross. Example: DONGIA 100, SOLUONG
                                 // 3, THUEVAT 10, CHIETKHAU 5 gives 300 + 30 − 15 = 315.
-                                _iTongtien = ftn.ObjectToDecimal(_dt.Rows[j]["DONGIA"]) * ftn.ObjectToDecimal(_dt.Rows[j]["SOLUONG"]) + ftn.ObjectToDecimal(_dt.Rows[j]["DONGIA"]) * ftn.ObjectToDecimal(_dt.Rows[j]["SOLUONG"]) * ftn.ObjectToDecimal(_dt.Rows[j]["THUEVAT"]) / 100 - ftn.ObjectToDecimal(_dt.Rows[j]["DONGIA"]) * ftn.ObjectToDecimal(_dt.Rows[j]["SOLUONG"]) * ftn.ObjectToDecimal(_dt.Rows[j]["CHIETKHAU"]) / 100;
+                                decimal _iTongtien = ftn.ObjectToDecimal(_dt.Rows[j]["DONGIA"]) * ftn.ObjectToDecimal(_dt.Rows[j]["SOLUONG"]) + ftn.ObjectToDecimal(_dt.Rows[j]["DONGIA"]) * ftn.ObjectToDecimal(_dt.Rows[j]["SOLUONG"]) * ftn.ObjectToDecimal(_dt.Rows[j]["THUEVAT"]) / 100 - ftn.ObjectToDecimal(_dt.Rows[j]["DONGIA"]) * ftn.ObjectToDecimal(_dt.Rows[j]["SOLUONG"]) * ftn.ObjectToDecimal(_dt.Rows[j]["CHIETKHAU"]) / 100;
                                 _dt.Rows[j]["THANHTIEN"] = _iTongtien;
                             }
                         }
@@ -1380,8 +1378,7 @@ namespace VPAR
             {
                 ftn.DR_DataReader(grpKH, dt.Rows[0], true);
                 iKhachhang = ftn.ObjectToInt(dt.Rows[0]["A_HOSOKHACHHANG"]);
-                DateTime dtt;
-                dtt = DateTime.Now;
+                DateTime dtt = DateTime.Now;
                 // Dates are written as month/day/year text. The plan's date range must include
                 // today.
                 string _dss = "SELECT     dbo.TH_KEHOACH.A_KEHOACH, dbo.TH_KEHOACH.TENKEHOACH,GHICHUKEHOACH,TONGKHACHHANGMUCTIEU,TONGDOANHSOMUCTIEU FROM         dbo.TH_KEHOACH " +
@@ -1431,8 +1428,7 @@ namespace VPAR
                         ftn.DR_DataReader(grpKH, frm.dr, true);
                         iKhachhang = frm.iCustomer;
 
-                        DateTime dtt;
-                        dtt = DateTime.Now;
+                        DateTime dtt = DateTime.Now;
                         string _dss = "SELECT     dbo.TH_KEHOACH.A_KEHOACH, dbo.TH_KEHOACH.TENKEHOACH,GHICHUKEHOACH,TONGKHACHHANGMUCTIEU,TONGDOANHSOMUCTIEU FROM         dbo.TH_KEHOACH " +
                                                         "RIGHT OUTER JOIN  " +
                                                         "dbo.TH_KEHOACH_KHACHHANG ON dbo.TH_KEHOACH.A_KEHOACH = dbo.TH_KEHOACH_KHACHHANG.J_KEHOACH " +
@@ -1498,7 +1494,6 @@ namespace VPAR
                 }
                 else
                 {
-                    dt_SP = new System.Data.DataTable();
                     // With an empty grid, the search result table itself becomes the order table.
                     dt_SP = dt;
                 }
@@ -1563,7 +1558,6 @@ namespace VPAR
                         }
                         else
                         {
-                            dt_SP = new System.Data.DataTable();
                             dt_SP = frm.dt_return;
                         }
                         for (int i = 0; i < dt_SP.Rows.Count; i++)
@@ -2031,8 +2025,7 @@ namespace VPAR
                     // then decides, per product, whether to update an existing balance row or to
                     // insert a new one.
                     _dss1 = "SELECT * FROM TH_KHOTON WHERE J_SANPHAM IN(" + _chuoiSP + ") AND ID_KHOHANG=" + ftn.ObjectToInt(cboKho.SelectedValue);
-                    System.Data.DataTable dtKhoton = new System.Data.DataTable();
-                    dtKhoton = ftn.DT_DataTable(_dss1, k.strKetnoi);
+                    System.Data.DataTable dtKhoton = ftn.DT_DataTable(_dss1, k.strKetnoi);
                     dt = (System.Data.DataTable)dtgSP_bg.DataSource;
                     if (dt != null && dt.Rows.Count > 0)
                     {
@@ -2143,7 +2136,6 @@ namespace VPAR
                     // Free items get their own balance lookup, because their product list is
                     // separate from the main grid's list.
                     _dss1 = "SELECT * FROM TH_KHOTON WHERE J_SANPHAM IN(" + _chuoiKSP + ") AND ID_KHOHANG=" + ftn.ObjectToInt(cboKho.SelectedValue);
-                    dtKhoton = new System.Data.DataTable();
                     dtKhoton = ftn.DT_DataTable(_dss1, k.strKetnoi);
 
                     dt = (System.Data.DataTable)dtgKhuyenmai.DataSource;
@@ -2292,14 +2284,12 @@ namespace VPAR
                         {
                             if (ftn.ObjectToDecimal(txtTongtien_db.VparText) >= ftn.ObjectToDecimal(dt_KHTTMT.Rows[i]["TONGDOANHSOMUCTIEU"]))
                             {
-                                decimal _Tongtien = 0;
-                                decimal chietkhau = 0;
                                 // The discount is the plan percent taken off the pre-VAT total.
                                 // Example: 1000 at 5 gives a total of 950 and a discount of 50.
                                 // Later plans in the loop can overwrite these values.
-                                _Tongtien = ftn.ObjectToDecimal(txtThanhtienCVAT.Text) - (ftn.ObjectToDecimal(txtThanhtienCVAT.Text) * ftn.ObjectToDecimal(dt_KHTTMT.Rows[i]["TONGKHACHHANGMUCTIEU"]) / 100);
+                                decimal _Tongtien = ftn.ObjectToDecimal(txtThanhtienCVAT.Text) - (ftn.ObjectToDecimal(txtThanhtienCVAT.Text) * ftn.ObjectToDecimal(dt_KHTTMT.Rows[i]["TONGKHACHHANGMUCTIEU"]) / 100);
                                 txtTongtien_db.VparText = _Tongtien.ToString();
-                                chietkhau = ftn.ObjectToDecimal(txtThanhtienCVAT.Text) * ftn.ObjectToDecimal(dt_KHTTMT.Rows[i]["TONGKHACHHANGMUCTIEU"]) / 100;
+                                decimal chietkhau = ftn.ObjectToDecimal(txtThanhtienCVAT.Text) * ftn.ObjectToDecimal(dt_KHTTMT.Rows[i]["TONGKHACHHANGMUCTIEU"]) / 100;
                                 txtTongtienCK_db.Text = chietkhau.ToString();
                                 txtChinhsach.VparText = ftn.ObjectToString(dt_KHTTMT.Rows[i]["GHICHUKEHOACH"]);
                                 cboKehoach_db.FindValueMember(ftn.ObjectToInt(dt_KHTTMT.Rows[i]["A_KEHOACH"]));
@@ -2502,12 +2492,10 @@ namespace VPAR
         /// </summary>
         private void trTable_AfterSelect(object sender, TreeViewEventArgs e)
         {
-            string _dss = "";
-            DataTable dt = new DataTable();
             // Tables whose orders have behaviour 1 are reset to icon 1 first. The query below then
             // marks those that still have an open order.
-            _dss = "SELECT * FROM TH_DUBAO WHERE ID_DTTC=" + k.intTaikhoan + " AND ID_TIEMNANG!=0 AND ID_HANHVI=1";
-            dt = ftn.DT_DataTable(_dss, k.strKetnoi);
+            string _dss = "SELECT * FROM TH_DUBAO WHERE ID_DTTC=" + k.intTaikhoan + " AND ID_TIEMNANG!=0 AND ID_HANHVI=1";
+            DataTable dt = ftn.DT_DataTable(_dss, k.strKetnoi);
             if (dt != null && dt.Rows.Count > 0)
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
